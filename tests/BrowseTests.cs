@@ -28,6 +28,6 @@ public class BrowseTests : IWebRequestCreate {
  [Fact] public void OnlyThePortalLoadsInside(){ Pages["/"]=(200,"<a href=\"/shelf\" target=\"_blank\">Popup</a> <a href=\"https://elsewhere.example/doc?id=7#top\">Elsewhere</a>"); Pages["/shelf"]=(200,"Your shelf"); using var window=Open(); var said=Ui.Answer(DialogResult.No);
   Ui.Until(()=>Status(window)=="DorteVio | Online"); var core=Ui.Field<WebView2>(window,"browser").CoreWebView2; var cancelled=new List<bool>(); core.NavigationStarting+=(_,e)=>cancelled.Add(e.Cancel);
   foreach(var away in new[]{"https://elsewhere.example/","http://reader-portal.example/","https://reader-portal.example:8443/"})core.Navigate(away); Assert.Equal(new[]{true,true,true},cancelled); Assert.Empty(said);
-  Click(window,"Elsewhere"); Assert.Contains("https://elsewhere.example/doc",Assert.Single(said)); Assert.DoesNotContain("id=7",said[0]); Assert.Contains("Elsewhere",Page(window));
+  Click(window,"Elsewhere"); Assert.Contains("https://elsewhere.example/doc",Assert.Single(said)); Assert.DoesNotContain("id=7",said[0]); Assert.Contains("Elsewhere",Page(window)); Assert.False(Ui.Field<Panel>(window,"errorPanel").Visible);
   Click(window,"Popup"); Ui.Until(()=>Page(window).Contains("Your shelf")); }
 }

@@ -14,7 +14,8 @@ public class WebView2RuntimeNotFoundException : Exception { public WebView2Runti
 public class CoreWebView2Settings { public bool AreDevToolsEnabled{get;set;} public bool IsStatusBarEnabled{get;set;} public bool AreDefaultContextMenusEnabled{get;set;} public bool AreHostObjectsAllowed{get;set;} }
 public class CoreWebView2NavigationStartingEventArgs : EventArgs { public string Uri{get;internal set;} public bool IsUserInitiated{get;internal set;} public bool Cancel{get;set;} }
 public class CoreWebView2NewWindowRequestedEventArgs : EventArgs { public string Uri{get;internal set;} public bool IsUserInitiated{get;internal set;} public bool Handled{get;set;} }
-public class CoreWebView2NavigationCompletedEventArgs : EventArgs { public bool IsSuccess{get;internal set;} public int HttpStatusCode{get;internal set;} }
+public enum CoreWebView2WebErrorStatus { Unknown, OperationCanceled }
+public class CoreWebView2NavigationCompletedEventArgs : EventArgs { public bool IsSuccess{get;internal set;} public int HttpStatusCode{get;internal set;} public CoreWebView2WebErrorStatus WebErrorStatus{get;internal set;} }
 public class CoreWebView2ProcessFailedEventArgs : EventArgs {}
 // The runtime is missing when the script engine, Jint, can't be loaded beside the program.
 public sealed class CoreWebView2Environment { public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder=null,string userDataFolder=null){ try{ LoadEngine(); }catch(Exception e) when(e is FileNotFoundException||e is FileLoadException){ throw new WebView2RuntimeNotFoundException("The script engine Jint is missing.",e); } Directory.CreateDirectory(userDataFolder); return Task.FromResult(new CoreWebView2Environment()); }
@@ -29,9 +30,9 @@ public sealed class CoreWebView2 {
  // A click is user-started; a target="_blank" link asks for a new window, which is never opened.
  internal void Click(string uri,bool blank){ if(blank)NewWindowRequested?.Invoke(this,new CoreWebView2NewWindowRequestedEventArgs{Uri=uri,IsUserInitiated=true}); else Go(uri,true,false); }
  public Task<string> ExecuteScriptAsync(string javaScript){ using var engine=new Jint.Engine(); return Task.FromResult(new Jint.Native.Json.JsonSerializer(engine).Serialize(engine.Evaluate(javaScript)).ToString()); }
- // A cancelled navigation goes no further. Any HTTP answer succeeds with its status; no answer, or an
+ // A cancelled navigation completes unsuccessfully as cancelled. Any HTTP answer succeeds with its status; no answer, or an
  // address that is not http(s), fails; anything else that goes wrong is the stand-in's crash.
- private async void Go(string uri,bool user,bool back){ var start=new CoreWebView2NavigationStartingEventArgs{Uri=uri,IsUserInitiated=user}; NavigationStarting?.Invoke(this,start); if(start.Cancel)return;
+ private async void Go(string uri,bool user,bool back){ var start=new CoreWebView2NavigationStartingEventArgs{Uri=uri,IsUserInitiated=user}; NavigationStarting?.Invoke(this,start); if(start.Cancel){NavigationCompleted?.Invoke(this,new CoreWebView2NavigationCompletedEventArgs{WebErrorStatus=CoreWebView2WebErrorStatus.OperationCanceled});return;}
   (bool ok,int status,string html) page; try{ page=await Task.Run(()=>Load(uri)); }catch(Exception){ ProcessFailed?.Invoke(this,new CoreWebView2ProcessFailedEventArgs()); return; }
   if(back)pages.RemoveAt(pages.Count-1); else pages.Add(uri); view.Display(uri,page.html); NavigationCompleted?.Invoke(this,new CoreWebView2NavigationCompletedEventArgs{IsSuccess=page.ok,HttpStatusCode=page.status}); }
  private static (bool,int,string) Load(string uri){ if(uri=="about:blank")return (true,0,""); var scheme=new Uri(uri).Scheme; if(scheme!=Uri.UriSchemeHttp&&scheme!=Uri.UriSchemeHttps)return (false,0,"");
