@@ -8,14 +8,14 @@ using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 namespace Zalvarex.Desktop;
-internal static class Program { [STAThread] private static int Main(string[] args){ Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false);
+internal static class Program { internal static Mutex Once; [STAThread] private static int Main(string[] args){ Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false);
  bool self=Array.IndexOf(args,"--self-test")>=0; bool test=Array.IndexOf(args,"--runtime-test")>=0;
  // The address check exits 0 only for an absolute https address with no user name or password in
  // it, otherwise 2, and never creates a window.
  if(self){ Uri u; return Uri.TryCreate(ProductInfo.Url,UriKind.Absolute,out u)&&u.Scheme=="https"&&u.UserInfo==""?0:2; }
  // The engine check uses its own mutex name, so it can run while the normal app is open. A second
  // normal start only shows a notice and exits with 0.
- try{ bool created; using var once=new Mutex(true,@"Local\Zalvarex-"+ProductInfo.Id+(test?"-Test":""),out created); if(!created){MessageBox.Show("DorteVio is already open. Please select it from the taskbar.",ProductInfo.Name);return 0;}
+ try{ bool created; using var once=Once=new Mutex(true,@"Local\Zalvarex-"+ProductInfo.Id+(test?"-Test":""),out created); if(!created){MessageBox.Show("DorteVio is already open. Please select it from the taskbar.",ProductInfo.Name);return 0;}
  Application.Run(new MainWindow(test)); return Environment.ExitCode; }catch(Exception ex){ if(test)return 3; MessageBox.Show("The application could not start. Please reopen it.\n\n"+ex.Message,ProductInfo.Name,MessageBoxButtons.OK,MessageBoxIcon.Error); return 1;}}}
 internal sealed class MainWindow : Form {
  private readonly WebView2 browser=new WebView2(); private readonly Label status=new Label(); private readonly Uri home=new Uri(ProductInfo.Url); private readonly Panel errorPanel=new Panel(); private readonly System.Windows.Forms.Timer timeout=new System.Windows.Forms.Timer(); private readonly bool runtimeTest; private bool closing;
@@ -33,7 +33,7 @@ internal sealed class MainWindow : Form {
  /// Before the browser exists there is nothing to navigate, so Retry restarts the whole process
  /// instead.
  /// </summary>
- private void Retry(){ errorPanel.Visible=false; if(browser.CoreWebView2!=null)browser.CoreWebView2.Navigate(home.AbsoluteUri); else {Close();Application.Restart();}}
+ private void Retry(){ errorPanel.Visible=false; if(browser.CoreWebView2!=null)browser.CoreWebView2.Navigate(home.AbsoluteUri); else {Close();Program.Once.Dispose();Application.Restart();}}
  /// <summary>
  /// Only https on the same host and port counts as the app's site; host case is ignored, and http
  /// on the same host is treated as external.
