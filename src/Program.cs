@@ -56,7 +56,7 @@ internal sealed class MainWindow : Form {
  // NavigationCompleted succeeds even for HTTP error pages, so any status of 400 or more also
  // counts as offline. In the engine check, "1 + 1" must come back as the JSON text "2" for exit
  // code 0; anything else exits with 5.
- browser.CoreWebView2.NavigationCompleted+=async(_,e)=>{ if(closing||e.WebErrorStatus==CoreWebView2WebErrorStatus.OperationCanceled)return; timeout.Stop(); if(runtimeTest){string result=e.IsSuccess?await browser.CoreWebView2.ExecuteScriptAsync("1 + 1"):"error";Environment.ExitCode=result=="2"?0:5;Close();return;} bool blocked=e.HttpStatusCode>=400; status.Text=e.IsSuccess&&!blocked?ProductInfo.Name+" | Online":"Connection unavailable | Retry"; errorPanel.Visible=!e.IsSuccess|blocked; if(errorPanel.Visible)errorPanel.BringToFront(); };
+ browser.CoreWebView2.NavigationCompleted+=async(_,e)=>{ if(closing||e.WebErrorStatus==CoreWebView2WebErrorStatus.OperationCanceled)return; timeout.Stop(); if(runtimeTest){string result=e.IsSuccess?await browser.CoreWebView2.ExecuteScriptAsync("1 + 1"):"error";Environment.ExitCode=result=="2"?0:5;Close();return;} bool blocked=e.HttpStatusCode>=400; status.Text=e.IsSuccess&&!blocked?ProductInfo.Name+" | Online":"Connection unavailable | Retry"; errorPanel.Visible=!e.IsSuccess||blocked; if(errorPanel.Visible)errorPanel.BringToFront(); };
  // A crashed browser process is not recovered here; the user is told to reopen the app.
  browser.CoreWebView2.ProcessFailed+=(_,__)=>{ if(!closing){errorPanel.Visible=true;errorPanel.BringToFront();status.Text="Please close and reopen the app.";} };
  browser.CoreWebView2.Navigate(runtimeTest?"about:blank":home.AbsoluteUri); }
